@@ -1,0 +1,9 @@
+namespace RENSAREN.Platform.Operations.Update;
+
+public enum InstallRequestResult
+{
+    NoResult,
+    Succeeded,
+    AnotherInstallInProgress,
+    Failed,
+}

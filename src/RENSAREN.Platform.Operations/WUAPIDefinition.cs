@@ -1,0 +1,164 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace WUApiLib;
+
+[TypeIdentifier("b596cc9f-56e5-419e-a622-e01bb457431e", "WUApiLib.OperationResultCode")]
+public enum OperationResultCode
+{
+    orcNotStarted,
+    orcInProgress,
+    orcSucceeded,
+    orcSucceededWithErrors,
+    orcFailed,
+    orcAborted,
+}
+
+
+[ComImport]
+[TypeIdentifier]
+[Guid("A43C56D6-7451-48D4-AF96-B6CD2D0D9B7A")]
+public interface IInstallationResult
+{
+    [DispId(1610743810)]
+    bool RebootRequired { [return: MarshalAs(UnmanagedType.VariantBool)] [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [DispId(1610743810)] get; }
+
+    [DispId(1610743811)]
+    OperationResultCode ResultCode { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [DispId(1610743811)] get; }
+}
+
+[ComImport]
+[TypeIdentifier]
+[Guid("D40CFF62-E08C-4498-941A-01E25F0FD33C")]
+public interface ISearchResult
+{
+
+    [DispId(1610743811)]
+    UpdateCollection Updates
+    {
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743811)]
+        get;
+    }
+}
+
+[ComImport]
+[TypeIdentifier]
+[DefaultMember("Title")]
+[Guid("6A92B07A-D821-4682-B423-5C805022CC4D")]
+public interface IUpdate
+{
+    [DispId(0)]
+    string Title
+    {
+        [return: MarshalAs(UnmanagedType.BStr)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(0)]
+        get;
+    }
+
+    //
+    // Summary:
+    //     IUpdate::EulaAccepted property
+    //
+    // Returns:
+    //     VARIANT_BOOL EulaAccepted
+    [DispId(1610743817)]
+    bool EulaAccepted
+    {
+        [return: MarshalAs(UnmanagedType.VariantBool)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743817)]
+        get;
+    }
+
+
+
+    //
+    // Summary:
+    //     IUpdate::IsDownloaded property
+    //
+    // Returns:
+    //     VARIANT_BOOL IsDownloaded
+    [DispId(1610743824)]
+    bool IsDownloaded
+    {
+        [return: MarshalAs(UnmanagedType.VariantBool)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743824)]
+        get;
+    }
+
+
+    //
+    // Summary:
+    //     IUpdate::AcceptEula VTable Entry
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743847)]
+    void AcceptEula();
+}
+
+[ComImport]
+[TypeIdentifier]
+[Guid("7B929C68-CCDC-4226-96B1-8724600B54C2")]
+public interface IUpdateInstaller
+{
+    [DispId(1610743813)]
+    UpdateCollection Updates
+    {
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743813)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743813)]
+        [param: In]
+        [param: MarshalAs(UnmanagedType.Interface)]
+        set;
+    }
+
+    [return: MarshalAs(UnmanagedType.Interface)]
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743818)]
+    IInstallationResult Install();
+
+
+    [DispId(1610743820)]
+    bool IsBusy
+    {
+        [return: MarshalAs(UnmanagedType.VariantBool)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743820)]
+        get;
+    }
+
+}
+
+[ComImport]
+[TypeIdentifier]
+[Guid("8F45ABF1-F9AE-4B95-A933-F0F66E5056EA")]
+public interface IUpdateSearcher
+{
+    [return: MarshalAs(UnmanagedType.Interface)]
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743820)]
+    ISearchResult Search([In] [MarshalAs(UnmanagedType.BStr)] string criteria);
+
+
+    [DispId(1610743821)]
+    bool Online
+    {
+        [return: MarshalAs(UnmanagedType.VariantBool)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743821)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743821)]
+        [param: In]
+        [param: MarshalAs(UnmanagedType.VariantBool)]
+        set;
+    }
+
+}
