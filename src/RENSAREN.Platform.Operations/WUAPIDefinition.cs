@@ -18,6 +18,7 @@ public enum OperationResultCode
 
 [ComImport]
 [TypeIdentifier]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 [Guid("A43C56D6-7451-48D4-AF96-B6CD2D0D9B7A")]
 public interface IInstallationResult
 {
@@ -30,6 +31,7 @@ public interface IInstallationResult
 
 [ComImport]
 [TypeIdentifier]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 [Guid("D40CFF62-E08C-4498-941A-01E25F0FD33C")]
 public interface ISearchResult
 {
@@ -46,6 +48,7 @@ public interface ISearchResult
 
 [ComImport]
 [TypeIdentifier]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 [DefaultMember("Title")]
 [Guid("6A92B07A-D821-4682-B423-5C805022CC4D")]
 public interface IUpdate
@@ -102,11 +105,12 @@ public interface IUpdate
 
 [ComImport]
 [TypeIdentifier]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 [Guid("7B929C68-CCDC-4226-96B1-8724600B54C2")]
 public interface IUpdateInstaller
 {
     [DispId(1610743813)]
-    UpdateCollection Updates
+    IUpdateCollection Updates
     {
         [return: MarshalAs(UnmanagedType.Interface)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
@@ -138,6 +142,7 @@ public interface IUpdateInstaller
 
 [ComImport]
 [TypeIdentifier]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 [Guid("8F45ABF1-F9AE-4B95-A933-F0F66E5056EA")]
 public interface IUpdateSearcher
 {
@@ -161,4 +166,110 @@ public interface IUpdateSearcher
         set;
     }
 
+}
+
+[ComImport]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+[Guid("07F7438C-7709-4CA5-B518-91279288134E")]
+public interface IUpdateCollection
+{
+    [DispId(0)]
+    IUpdate this[int index]
+    {
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(0)]
+        get;
+    }
+
+    [DispId(1610743809)]
+    int Count
+    {
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743809)]
+        get;
+    }
+
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743811)]
+    int Add([In] [MarshalAs(UnmanagedType.Interface)] IUpdate value);
+}
+
+[ComImport]
+[Guid("07F7438C-7709-4CA5-B518-91279288134E")]
+[CoClass(typeof(UpdateCollectionClass))]
+public interface UpdateCollection : IUpdateCollection
+{
+}
+
+[ComImport]
+[Guid("13639463-00DB-4646-803D-528026140D88")]
+public class UpdateCollectionClass
+{
+}
+
+[ComImport]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+[Guid("DAA4FDD0-4727-4DBE-A1E7-745DCA317144")]
+public interface IDownloadResult
+{
+}
+
+[ComImport]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+[Guid("68F1C6F9-7ECC-4666-A464-247FE12496C3")]
+public interface IUpdateDownloader
+{
+    [DispId(1610743812)]
+    IUpdateCollection Updates
+    {
+        [return: MarshalAs(UnmanagedType.Interface)]
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743812)]
+        get;
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(1610743812)]
+        [param: In]
+        [param: MarshalAs(UnmanagedType.Interface)]
+        set;
+    }
+
+    [return: MarshalAs(UnmanagedType.Interface)]
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743814)]
+    IDownloadResult Download();
+}
+
+[ComImport]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+[Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+public interface IUpdateSession
+{
+    [return: MarshalAs(UnmanagedType.Interface)]
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743812)]
+    IUpdateSearcher CreateUpdateSearcher();
+
+    [return: MarshalAs(UnmanagedType.Interface)]
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743813)]
+    IUpdateDownloader CreateUpdateDownloader();
+
+    [return: MarshalAs(UnmanagedType.Interface)]
+    [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    [DispId(1610743814)]
+    IUpdateInstaller CreateUpdateInstaller();
+}
+
+[ComImport]
+[Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+[CoClass(typeof(UpdateSessionClass))]
+public interface UpdateSession : IUpdateSession
+{
+}
+
+[ComImport]
+[Guid("4CB43D7F-7EEE-4906-8698-60DA1C38F2FE")]
+public class UpdateSessionClass
+{
 }
