@@ -155,6 +155,11 @@ public static class HostDetailsSource
         int[] cpuInfo = new int[4];
         string vendorId = string.Empty;
 
+        if (!System.Runtime.Intrinsics.X86.X86Base.IsSupported)
+        {
+            return false;
+        }
+
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
         {
             var (eax, ebx, ecx, edx) = System.Runtime.Intrinsics.X86.X86Base.CpuId(1, 0);
