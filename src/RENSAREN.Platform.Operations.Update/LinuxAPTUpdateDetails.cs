@@ -27,10 +27,10 @@ namespace RENSAREN.Platform.Operations.Update
         private const string QUERY_AVAILABLE_UPDATES = "apt-get -s -o Debug::NoLocking=1 upgrade";
         private const string ASSUMED_SHELL = "/bin/bash";
         private const string INSTALL_UPDATES_COMMAND = "apt-get -y upgrade";
-        private const string LF1 = "/var/lib/dpkg/lock-frontend";
-        private const string LF2 = "/var/lib/dpkg/lock";
-        private const string LF3 = "/var/lib/apt/lists/lock";
-        private const string LF4 = "/var/cache/apt/archives/lock";
+        private const string DPKG_FRONTEND_LOCK_FILE = "/var/lib/dpkg/lock-frontend";
+        private const string DPKG_LOCK_FILE = "/var/lib/dpkg/lock";
+        private const string APT_LISTS_LOCK_FILE = "/var/lib/apt/lists/lock";
+        private const string APT_ARCHIVES_LOCK_FILE = "/var/cache/apt/archives/lock";
 
         private const string REBOOT_REQUIRED_FILE = "/var/run/reboot-required";
 
@@ -56,9 +56,8 @@ namespace RENSAREN.Platform.Operations.Update
         private const int EACCES = 13;
         private const int EAGAIN = 11;
         private const int ENOENT = 2;
-        private const int EACCES_PERMISSION = 13;
 
-        private static readonly string[] DefaultAptLockPaths = { LF1, LF2, LF3, LF4 };
+        private static readonly string[] DefaultAptLockPaths = { DPKG_FRONTEND_LOCK_FILE, DPKG_LOCK_FILE, APT_LISTS_LOCK_FILE, APT_ARCHIVES_LOCK_FILE };
 
         private int cachedAvailableUpdatesCount = -1;
         private DateTime lastCacheTime = DateTime.MinValue;
@@ -70,7 +69,6 @@ namespace RENSAREN.Platform.Operations.Update
         public InstallRequestResult InstallUpdates()
         {
             InstallRequestResult requestResult = InstallRequestResult.NoResult;
-            string result = string.Empty;
 
             if (!IsInstallInProgress)
             {
@@ -284,7 +282,7 @@ namespace RENSAREN.Platform.Operations.Update
             if (fd < 0)
             {
                 errno = Marshal.GetLastWin32Error();
-                if (errno == 2)
+                if (errno == ENOENT)
                 {
                     return ProbeResult.NotLocked;
                 }
@@ -299,7 +297,7 @@ namespace RENSAREN.Platform.Operations.Update
                 Flock flock = new Flock
                 {
                     l_type = F_WRLCK,
-                    l_whence = 0,
+                    l_whence = SEEK_SET,
                     l_start = 0,
                     l_len = 0,
                     l_pid = 0,
