@@ -4,17 +4,17 @@ namespace RENSAREN.Platform.Operations.SysRunState
 {
     public class SysRunStateDetails : IOperatingSystemSysRunStateInformation
     {
-        private IOperatingSystemSysRunStateInformation focus;
+        private IOperatingSystemSysRunStateInformation sysRunStateInformation;
 
         public SysRunStateDetails()
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                focus = new WindowsSysRunStateDetails();
+                sysRunStateInformation = new WindowsSysRunStateDetails();
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                focus = new LinuxSysRunStateDetails();
+                sysRunStateInformation = new LinuxSysRunStateDetails();
             }
             else
             {
@@ -24,20 +24,20 @@ namespace RENSAREN.Platform.Operations.SysRunState
 
         public void Reboot()
         {
-            focus.Reboot();
+            sysRunStateInformation.Reboot();
         }
 
         public void Shutdown()
         {
-            focus.Shutdown();
+            sysRunStateInformation.Shutdown();
         }
 
         public void Refresh()
         {
-            focus.Refresh();
+            sysRunStateInformation.Refresh();
         }
 
-        public TimeSpan Uptime => focus.Uptime;
-        public DateTime BootTime => focus.BootTime;
+        public TimeSpan Uptime => sysRunStateInformation.Uptime;
+        public DateTime BootTime => sysRunStateInformation.BootTime;
     }
 }
