@@ -17,23 +17,23 @@ public static class FormatUtility
 
         if (value >= PB)
         {
-            result = ((double)value / (double)PB).ToString("N2") + " PB";
+            result = ((double)value / PB).ToString("N2") + " PB";
         }
         else if (value >= TB)
         {
-            result = ((double)value / (double)TB).ToString("N2") + " TB";
+            result = ((double)value / TB).ToString("N2") + " TB";
         }
         else if (value >= GB)
         {
-            result = ((double)value / (double)GB).ToString("N2") + " GB";
+            result = ((double)value / GB).ToString("N2") + " GB";
         }
         else if (value >= MB)
         {
-            result = ((double)value / (double)MB).ToString("N2") + " MB";
+            result = ((double)value / MB).ToString("N2") + " MB";
         }
         else if (value >= KB)
         {
-            result = ((double)value / (double)KB).ToString("N2") + " KB";
+            result = ((double)value / KB).ToString("N2") + " KB";
         }
         else
         {

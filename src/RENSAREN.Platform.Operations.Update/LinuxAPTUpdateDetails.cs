@@ -250,11 +250,10 @@ namespace RENSAREN.Platform.Operations.Update
         {
             List<string> lockedPaths = new List<string>();
             List<string> inaccessiblePaths = new List<string>();
-            string[] paths = DefaultAptLockPaths;
             ProbeResult result = ProbeResult.NotLocked;
 
 
-            foreach (var p in paths)
+            foreach (var p in DefaultAptLockPaths)
             {
                 result = TryProbeLock(p);
                 switch (result)
@@ -266,7 +265,7 @@ namespace RENSAREN.Platform.Operations.Update
                 }
             }
 
-            bool locked = lockedPaths.Count > 0 ? true : false;
+            bool locked = lockedPaths.Count > 0;
 
             AptLockStatus lockStatus = new AptLockStatus(locked, lockedPaths, inaccessiblePaths);
 

@@ -167,7 +167,7 @@ public static class HostDetailsSource
             cpuInfo[1] = ebx;
             cpuInfo[2] = ecx;
             cpuInfo[3] = edx;
-            bool hypervisorPresent = (cpuInfo[2] & ((int)1 << 31)) != 0;
+            bool hypervisorPresent = (cpuInfo[2] & (1 << 31)) != 0;
             if (!hypervisorPresent)
             {
                 return false;
@@ -187,7 +187,7 @@ public static class HostDetailsSource
             cpuInfo[1] = ebx;
             cpuInfo[2] = ecx;
             cpuInfo[3] = edx;
-            bool hypervisorPresent = (cpuInfo[2] & ((int)1 << 31)) != 0;
+            bool hypervisorPresent = (cpuInfo[2] & (1 << 31)) != 0;
             if (!hypervisorPresent)
             {
                 return false;
