@@ -1,35 +1,19 @@
-using System.ServiceProcess;
-
 namespace RENSAREN.Platform.Operations.Service;
 
 public enum ServiceStatus
 {
-    //
-    // Summary:
-    //     The service is not running.
+    /// <summary>The service is not running.</summary>
     Stopped = 1,
-    //
-    // Summary:
-    //     The service is starting.
+    /// <summary>The service is starting.</summary>
     StartPending = 2,
-    //
-    // Summary:
-    //     The service is stopping.
+    /// <summary>The service is stopping.</summary>
     StopPending = 3,
-    //
-    // Summary:
-    //     The service is running.
+    /// <summary>The service is running.</summary>
     Running = 4,
-    //
-    // Summary:
-    //     The service continue is pending.
+    /// <summary>The service continue is pending.</summary>
     ContinuePending = 5,
-    //
-    // Summary:
-    //     The service pause is pending.
+    /// <summary>The service pause is pending.</summary>
     PausePending = 6,
-    //
-    // Summary:
-    //     The service is paused.
+    /// <summary>The service is paused.</summary>
     Paused = 7
 }
