@@ -62,12 +62,8 @@ public interface IUpdate
         get;
     }
 
-    //
-    // Summary:
-    //     IUpdate::EulaAccepted property
-    //
-    // Returns:
-    //     VARIANT_BOOL EulaAccepted
+    /// <summary>IUpdate::EulaAccepted property</summary>
+    /// <value>VARIANT_BOOL EulaAccepted</value>
     [DispId(1610743817)]
     bool EulaAccepted
     {
@@ -79,12 +75,8 @@ public interface IUpdate
 
 
 
-    //
-    // Summary:
-    //     IUpdate::IsDownloaded property
-    //
-    // Returns:
-    //     VARIANT_BOOL IsDownloaded
+    /// <summary>IUpdate::IsDownloaded property</summary>
+    /// <value>VARIANT_BOOL IsDownloaded</value>
     [DispId(1610743824)]
     bool IsDownloaded
     {
@@ -95,9 +87,7 @@ public interface IUpdate
     }
 
 
-    //
-    // Summary:
-    //     IUpdate::AcceptEula VTable Entry
+    /// <summary>IUpdate::AcceptEula VTable Entry</summary>
     [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
     [DispId(1610743847)]
     void AcceptEula();
