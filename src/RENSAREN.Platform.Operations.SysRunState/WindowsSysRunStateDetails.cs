@@ -15,7 +15,7 @@ namespace RENSAREN.Platform.Operations.SysRunState
 
         private struct LUID_AND_ATTRIBUTES
         {
-            public LUID pLuid;
+            public LUID Luid;
             public int Attributes;
         }
 
@@ -84,7 +84,7 @@ namespace RENSAREN.Platform.Operations.SysRunState
                     PrivilegeCount = 1,
                     Privileges = new LUID_AND_ATTRIBUTES
                     {
-                        pLuid = shutdownLuid,
+                        Luid = shutdownLuid,
                         Attributes = SePrivilegeEnabled
                     }
                 };
@@ -134,7 +134,7 @@ namespace RENSAREN.Platform.Operations.SysRunState
                     PrivilegeCount = 1,
                     Privileges = new LUID_AND_ATTRIBUTES
                     {
-                        pLuid = shutdownLuid,
+                        Luid = shutdownLuid,
                         Attributes = SePrivilegeEnabled
                     }
                 };
