@@ -147,9 +147,6 @@ public static class HostDetailsSource
         return false;
     }
 
-    [DllImport("CpuIdNative.dll", CallingConvention = CallingConvention.StdCall)]
-    private static extern void GetCpuId(int functionId, int subFunctionId, [Out] int[] cpuInfo);
-
     private static bool IsRunningUnderHypervisor()
     {
         int[] cpuInfo = new int[4];
